@@ -56,4 +56,22 @@ namespace Win.Thumbnails {
         public BITMAPINFOHEADER bmiHeader;
         public uint             bmiColors;
     }
+
+    /// <summary>
+    /// The 40-byte native header; a negative biHeight makes the rows run top to bottom.
+    /// </summary>
+    internal struct BITMAPINFOHEADER
+    {
+        public uint   biSize;
+        public int    biWidth;
+        public int    biHeight;
+        public ushort biPlanes;
+        public ushort biBitCount;
+        public uint   biCompression;
+        public uint   biSizeImage;
+        public int    biXPelsPerMeter;
+        public int    biYPelsPerMeter;
+        public uint   biClrUsed;
+        public uint   biClrImportant;
+    }
 }
