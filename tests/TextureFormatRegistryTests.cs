@@ -9,8 +9,7 @@ namespace Tests {
         [InlineData(9, "DXT1")]
         [InlineData(0x31545844, "DXT1")]
         public void EachCodeOfAFormatReachesIt(int code, string id) {
-            TextureFormatDescriptor descriptor;
-            Assert.True(TextureFormatRegistry.TryGetByTxCode(code, out descriptor));
+            Assert.True(TextureFormatRegistry.TryGetByTxCode(code, out TextureFormatDescriptor descriptor));
             Assert.Equal(id, descriptor.Id);
             Assert.Same(descriptor, TextureFormatRegistry.Get(descriptor.Format));
         }
@@ -18,8 +17,7 @@ namespace Tests {
         [Fact]
         public void IdsIgnoreCaseAndUnknownOnesAreRefused() {
             Assert.Equal(TxPixelFormat.DXT5, TextureFormatRegistry.ParseWritableFormat("dxt5"));
-            TextureConversionException error = Assert.Throws<TextureConversionException>(() => TextureFormatRegistry.ParseWritableFormat("BC7"));
-            Assert.Equal(ConversionErrorKind.UnsupportedFormat, error.Kind);
+            Assert.Equal(ConversionErrorKind.UnsupportedFormat, Assert.Throws<TextureConversionException>(() => TextureFormatRegistry.ParseWritableFormat("BC7")).Kind);
         }
     }
 }

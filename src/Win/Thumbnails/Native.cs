@@ -57,9 +57,6 @@ namespace Win.Thumbnails {
         public uint             bmiColors;
     }
 
-    /// <summary>
-    /// The 40-byte native header; a negative biHeight makes the rows run top to bottom.
-    /// </summary>
     internal struct BITMAPINFOHEADER
     {
         public uint   biSize;
@@ -73,5 +70,28 @@ namespace Win.Thumbnails {
         public int    biYPelsPerMeter;
         public uint   biClrUsed;
         public uint   biClrImportant;
+    }
+
+    internal struct BITMAP
+    {
+        public int    bmType;
+        public int    bmWidth;
+        public int    bmHeight;
+        public int    bmWidthBytes;
+        public ushort bmPlanes;
+        public ushort bmBitsPixel;
+        public IntPtr bmBits;
+    }
+
+    internal static class NativeMethods
+    {
+        [DllImport("gdi32.dll")]
+        public static extern IntPtr CreateDIBSection(IntPtr hdc, ref BITMAPINFO pbmi, uint usage, out IntPtr ppvBits, IntPtr hSection, uint offset);
+
+        [DllImport("gdi32.dll")]
+        public static extern int GetObject(IntPtr h, int c, out BITMAP pv);
+
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr ho);
     }
 }
