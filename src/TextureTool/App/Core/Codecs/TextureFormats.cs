@@ -73,8 +73,8 @@ namespace TextureTool.App.Core.Codecs {
         /// </summary>
         public bool MatchesCode(int code) {
             if (TxCodes == null) return false;
-            for (int a = 0; a < TxCodes.Length; a++) {
-                if (TxCodes[a] == code) return true;
+            for (int i = 0; i < TxCodes.Length; i++) {
+                if (TxCodes[i] == code) return true;
             }
             return false;
         }
@@ -111,9 +111,9 @@ namespace TextureTool.App.Core.Codecs {
         }
 
         public static bool TryGet(TxPixelFormat format, out TextureFormatDescriptor descriptor) {
-            for (int a = 0; a < Descriptors.Length; a++) {
-                if (Descriptors[a].Format == format) {
-                    descriptor = Descriptors[a];
+            for (int i = 0; i < Descriptors.Length; i++) {
+                if (Descriptors[i].Format == format) {
+                    descriptor = Descriptors[i];
                     return true;
                 }
             }
@@ -126,9 +126,9 @@ namespace TextureTool.App.Core.Codecs {
         /// matches nothing.
         /// </summary>
         public static bool TryGetById(string id, out TextureFormatDescriptor descriptor) {
-            for (int a = 0; a < Descriptors.Length; a++) {
-                if (String.Equals(Descriptors[a].Id, id, StringComparison.OrdinalIgnoreCase)) {
-                    descriptor = Descriptors[a];
+            for (int i = 0; i < Descriptors.Length; i++) {
+                if (String.Equals(Descriptors[i].Id, id, StringComparison.OrdinalIgnoreCase)) {
+                    descriptor = Descriptors[i];
                     return true;
                 }
             }
@@ -141,9 +141,9 @@ namespace TextureTool.App.Core.Codecs {
         /// false.
         /// </summary>
         public static bool TryGetByTxCode(int code, out TextureFormatDescriptor descriptor) {
-            for (int a = 0; a < Descriptors.Length; a++) {
-                if (Descriptors[a].MatchesCode(code)) {
-                    descriptor = Descriptors[a];
+            for (int i = 0; i < Descriptors.Length; i++) {
+                if (Descriptors[i].MatchesCode(code)) {
+                    descriptor = Descriptors[i];
                     return true;
                 }
             }

@@ -32,7 +32,7 @@ namespace TextureTool.App.Core.Codecs {
         // 32-bit BGRA, top row first
         public byte[] DecodeLevel(int level) {
             int blockWidth = Descriptor.BlockWidth, blockHeight = Descriptor.BlockHeight, offset = 24;
-            for (int a = 0; a < level; a++) offset += Blocks(a) * Descriptor.BytesPerBlock;
+            for (int i = 0; i < level; i++) offset += Blocks(i) * Descriptor.BytesPerBlock;
             int width = LevelWidth(level), height = LevelHeight(level), blocks = Blocks(level), blocksWide = (width + blockWidth - 1) / blockWidth;
             if (offset + blocks * Descriptor.BytesPerBlock > data.Length) throw ReadError();
 
